@@ -129,13 +129,13 @@ public class ContratoDeFinanciamentoViewModel : VmBase {
     public bool PagaJurosNaCarencia { get => contrato.PagaJurosNaCarencia; set { if (PagaJurosNaCarencia == value)    return; contrato.PagaJurosNaCarencia = value; RemoveErrors();  calculaParcelas(); notify(); } }
     public decimal? TaxaAnualDeJuros { get => contrato.TaxaAnualDeJuros; set { if (Nullable.Equals(TaxaAnualDeJuros, value)) return; contrato.TaxaAnualDeJuros = value; RemoveErrors(); calculaParcelas(); notify(); } }
     /// <summary>
-    /// The old interest date is captured before the new amortisation date is written. The interest
+    /// The old amortisation date is captured before the new amortisation date is written. The interest
     /// date then follows the new date when it was empty or still equal to the old amortisation
     /// date, so an interest date the user set apart is kept.
     /// </summary>
     public string DataDoPrimeiroVencimento       { get => contrato.DataDoPrimeiroVencimento != null
                                                           ? contrato.DataDoPrimeiroVencimento.Value.ToString("dd/MM/yyyy")
-                                                          : string.Empty;                                         set { if (string.Equals(DataDoPrimeiroVencimento, value, StringComparison.Ordinal))  return; var venc = contrato.DataDoPrimeiroVencimentoJuros; contrato.DataDoPrimeiroVencimento = value != null ? value.FormatAndParse() : (DateTime? )null; RemoveErrors(); if (VisibilidadeDataDoPrimeiroVencimentoJuros == "Visible" && (contrato.DataDoPrimeiroVencimentoJuros == null || venc == contrato.DataDoPrimeiroVencimentoJuros)) { contrato.DataDoPrimeiroVencimentoJuros = contrato.DataDoPrimeiroVencimento; notify(nameof(DataDoPrimeiroVencimentoJuros)); } calculaParcelas(); notify(); } }
+                                                          : string.Empty;                                         set { if (string.Equals(DataDoPrimeiroVencimento, value, StringComparison.Ordinal))  return; var venc = contrato.DataDoPrimeiroVencimento; contrato.DataDoPrimeiroVencimento = value != null ? value.FormatAndParse() : (DateTime? )null; RemoveErrors(); if (VisibilidadeDataDoPrimeiroVencimentoJuros == "Visible" && (contrato.DataDoPrimeiroVencimentoJuros == null || venc == contrato.DataDoPrimeiroVencimentoJuros)) { contrato.DataDoPrimeiroVencimentoJuros = contrato.DataDoPrimeiroVencimento; notify(nameof(DataDoPrimeiroVencimentoJuros)); } calculaParcelas(); notify(); } }
     public string DataDoPrimeiroVencimentoJuros  { get => contrato.DataDoPrimeiroVencimentoJuros != null
                                                           ? contrato.DataDoPrimeiroVencimentoJuros.Value.ToString("dd/MM/yyyy")
                                                           : string.Empty;                                         set { if (string.Equals(DataDoPrimeiroVencimentoJuros, value, StringComparison.Ordinal)) return; contrato.DataDoPrimeiroVencimentoJuros = value != null ? value.FormatAndParse() : (DateTime? )null; RemoveErrors(); calculaParcelas(); notify(); } }
@@ -428,7 +428,7 @@ public class ContratoDeFinanciamentoViewModel : VmBase {
             // Skips the summary row, which has no Parcela.
             if (vm.Parcela == null)
                 continue;
-            vm.ValorDoSaldoDevedor  = saldoDevedor + vm.ValorDosJuros - vm.ValorDaPrestacao;
+            vm.Parcela.ValorDoSaldoDevedor  = saldoDevedor + vm.ValorDosJuros - vm.ValorDaPrestacao;
             saldoDevedor            = vm.ValorDoSaldoDevedor.GetValueOrDefault();
         }
     }

@@ -1,0 +1,8 @@
+namespace DataTransfer.DTO {
+public class MoedaDTO {
+    public int      Id      { get; set; }
+    public string   Nome    { get; set; }
+    public string   Simbolo { get; set; }
+    public bool     Ativo   { get; set; }
+}
+}

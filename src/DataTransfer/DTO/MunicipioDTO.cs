@@ -1,0 +1,6 @@
+namespace DataTransfer.DTO {
+public class MunicipioDTO {
+    public int      Id      { get; set; }
+    public string   Nome    { get; set; }
+}
+}

@@ -1,0 +1,6 @@
+namespace DataTransfer.DTO {
+public class ParametroDeSistemaDTO {
+    public string   Nome    { get; set; }
+    public string   Valor   { get; set; }
+}
+}

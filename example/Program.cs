@@ -24,6 +24,7 @@ vm.AtribuirTaxaDeCambioInicial();
 vm.ValorTomado              = 120000m;
 vm.SistemaDeAmortizacao     = SistemaDeAmortizacaoVO.Sac.Codigo;
 vm.FrequenciaAmortizacoes   = "Mensal";
+vm.FrequenciaPgtoJuros      = "Mensal";
 vm.NumeroDeParcelas         = 12;
 vm.Carencia                 = 2;
 vm.PagaJurosNaCarencia      = true;

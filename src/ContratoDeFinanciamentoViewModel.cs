@@ -61,7 +61,7 @@ public class ContratoDeFinanciamentoViewModel : VmBase {
     /// <summary>
     /// DateTime.MinValue means the date is unset and is shown as empty.
     /// </summary>
-    public string                      DataDaContratacao { get => contrato.DataDaContratacao != DateTime.MinValue ? contrato.DataDaContratacao.ToString("dd/MM/yyyy") : string.Empty; set { if (string.Equals(DataDaContratacao, value, StringComparison.Ordinal)) return; contrato.DataDaContratacao = value.FormatAndParse(); RemoveErrors(); notify(); } }
+    public string                      DataDaContratacao { get => contrato.DataDaContratacao != DateTime.MinValue ? contrato.DataDaContratacao.ToString("dd/MM/yyyy") : string.Empty; set { if (string.Equals(DataDaContratacao, value, StringComparison.Ordinal)) return; contrato.DataDaContratacao = value.FormatAndParse(); RemoveErrors(); calculaParcelas(); notify(); } }
     public int?                        IdEmpresa         { get => contrato.Empresa.Id;        set { if (Nullable.Equals(IdEmpresa, value))    return; empresa = null;    contrato.Empresa.Id = value ?? 0;    contrato.Empresa.Nome = Empresa?.Nome; notify(nameof(NomeDaEmpresa)); RemoveErrors(); notify(); } }
     public int?                        IdFornecedor      { get => contrato.Fornecedor.Id;     set { if (Nullable.Equals(IdFornecedor, value)) return; fornecedor = null; contrato.Fornecedor.Id = value ?? 0; contrato.Fornecedor.NomeFantasia = Fornecedor?.NomeFantasia; contrato.Fornecedor.Nome = Fornecedor?.Nome; contrato.Fornecedor.Cnpj = Fornecedor?.Cnpj; contrato.Fornecedor.Cpf = Fornecedor?.Cpf; notify(nameof(NomeFantasiaDoFornecedor)); RemoveErrors(); notify(); } }
     public int?                        IdMoeda           { get => contrato.Moeda.Id;          set { if (Nullable.Equals(IdMoeda, value))      return; moeda = null;      contrato.Moeda.Id = value ?? 0;      contrato.Moeda.Nome = Moeda?.Nome; contrato.Moeda.Simbolo = Moeda?.Simbolo; notify(nameof(NomeDaMoeda)); notify(nameof(VisibilidadeTaxaDeCambioInicial)); RemoveErrors(); notify(); } }
@@ -314,7 +314,7 @@ public class ContratoDeFinanciamentoViewModel : VmBase {
                 // Interest is rounded to cents, and the balance chains from the previous row, so
                 // rows must be computed in sequence order.
                 parcela.ValorDosJuros                       = (decimal)Math.Round((double)saldoDevedor * taxaJuros, 2);
-                parcela.ValorDosJurosAPagar                 = parcela.IsPagarJuros ? parcela.ValorDosJuros : 0;
+                parcela.ValorDosJurosAPagar                 = parcela.IsPagarJuros && (parcela.Sequencia > contrato.Carencia || contrato.PagaJurosNaCarencia) ? parcela.ValorDosJuros : 0;
                 parcela.ValorDaAmortizacao                  = dictVencimentosDasAmortizacoes.ContainsKey(parcela.DataDeVencimento.Date) ? calculaValorDaAmortizacao(parcela) : 0;
                 parcela.ValorDaPrestacao                    = parcela.ValorDaAmortizacao + parcela.ValorDosJurosAPagar;
                 // Interest that accrues but is not paid in this instalment is added to the
@@ -662,9 +662,9 @@ public class ContratoDeFinanciamentoViewModel : VmBase {
         };
     }
     private DateTime calculaDataDoUltimoVencimentoJuros () {
-        // The interest series gets the same number of periods at its own frequency, and is later
-        // capped at the last amortisation date.
-        var meses = NumeroDeParcelas - 1;
+        // The interest series gets at least as many periods as there are months from its first
+        // date to the last amortisation date, and is later capped at that date.
+        var meses = (calculaDataDoUltimoVencimento().Year - contrato.DataDoPrimeiroVencimentoJuros.Value.Year) * 12 + calculaDataDoUltimoVencimento().Month - contrato.DataDoPrimeiroVencimentoJuros.Value.Month;
         return contrato.FrequenciaPgtoJuros switch {
             "Anual" => contrato.DataDoPrimeiroVencimentoJuros.Value.Date.AddMonths(     meses * 12),
             "Semestral" => contrato.DataDoPrimeiroVencimentoJuros.Value.Date.AddMonths( meses *  6),

@@ -120,6 +120,11 @@ public class ContratoDeFinanciamentoViewModelTests {
         Assert.All(parcelas.Take(2), p => Assert.Equal((0m, p.ValorDosJuros, 1200m), (p.ValorDaAmortizacao, p.ValorDaPrestacao, p.ValorDoSaldoDevedor)));
         Assert.All(parcelas.Skip(2), p => Assert.Equal(120m, p.ValorDaAmortizacao));
         Assert.Equal(0m, parcelas[11].ValorDoSaldoDevedor);
+        // Without paying it, the grace interest joins the balance and is amortised after.
+        vm.PagaJurosNaCarencia = false;
+        parcelas               = linhas(vm);
+        Assert.All(parcelas.Take(2), p => Assert.Equal((0m, 0m), (p.ValorDosJurosAPagar, p.ValorDaPrestacao)));
+        Assert.Equal(1200m + parcelas[0].ValorDosJuros + parcelas[1].ValorDosJuros, parcelas[1].ValorDoSaldoDevedor);
 
         // Quarterly amortisation with monthly interest from its own first date.
         vm.FrequenciaAmortizacoes        = "Trimestral";
@@ -130,8 +135,13 @@ public class ContratoDeFinanciamentoViewModelTests {
         parcelas = linhas(vm);
         Assert.Equal(new[] { "10/04/2026", "10/07/2026", "10/10/2026", "10/01/2027" }, parcelas.Where(p => p.ValorDaAmortizacao == 300).Select(p => p.DataDeVencimento));
         Assert.Equal(new[] { "10/02/2026", "10/03/2026", "10/04/2026" }, parcelas.Take(3).Select(p => p.DataDeVencimento));
-        Assert.All(parcelas.Take(3), p => Assert.Equal(p.ValorDosJuros, p.ValorDosJurosAPagar));
+        Assert.Equal(12, parcelas.Count);
+        Assert.All(parcelas, p => Assert.Equal(p.ValorDosJuros, p.ValorDosJurosAPagar));
         Assert.Equal((11.61m, 1200m), (parcelas[0].ValorDaPrestacao, parcelas[0].ValorDoSaldoDevedor));
+
+        // A new contract date recounts the first row's days.
+        vm.DataDaContratacao = "01/02/2026";
+        Assert.Equal(9, linhas(vm)[0].DiasTranscorridos);
     }
 
     [Fact]

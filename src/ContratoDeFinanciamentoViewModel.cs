@@ -664,7 +664,8 @@ public class ContratoDeFinanciamentoViewModel : VmBase {
     private DateTime calculaDataDoUltimoVencimentoJuros () {
         // The interest series gets at least as many periods as there are months from its first
         // date to the last amortisation date, and is later capped at that date.
-        var meses = (calculaDataDoUltimoVencimento().Year - contrato.DataDoPrimeiroVencimentoJuros.Value.Year) * 12 + calculaDataDoUltimoVencimento().Month - contrato.DataDoPrimeiroVencimentoJuros.Value.Month;
+        var ultimaAmortizacao = calculaDataDoUltimoVencimento();
+        var meses = (ultimaAmortizacao.Year - contrato.DataDoPrimeiroVencimentoJuros.Value.Year) * 12 + ultimaAmortizacao.Month - contrato.DataDoPrimeiroVencimentoJuros.Value.Month;
         return contrato.FrequenciaPgtoJuros switch {
             "Anual" => contrato.DataDoPrimeiroVencimentoJuros.Value.Date.AddMonths(     meses * 12),
             "Semestral" => contrato.DataDoPrimeiroVencimentoJuros.Value.Date.AddMonths( meses *  6),

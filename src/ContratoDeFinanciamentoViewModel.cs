@@ -135,7 +135,7 @@ public class ContratoDeFinanciamentoViewModel : VmBase {
     /// </summary>
     public string DataDoPrimeiroVencimento       { get => contrato.DataDoPrimeiroVencimento != null
                                                           ? contrato.DataDoPrimeiroVencimento.Value.ToString("dd/MM/yyyy")
-                                                          : string.Empty;                                         set { if (string.Equals(DataDoPrimeiroVencimento, value, StringComparison.Ordinal))  return; var venc = contrato.DataDoPrimeiroVencimento; contrato.DataDoPrimeiroVencimento = value != null ? value.FormatAndParse() : null; RemoveErrors(); if (VisibilidadeDataDoPrimeiroVencimentoJuros == "Visible" && (contrato.DataDoPrimeiroVencimentoJuros == null || venc == contrato.DataDoPrimeiroVencimentoJuros)) { contrato.DataDoPrimeiroVencimentoJuros = contrato.DataDoPrimeiroVencimento; notify(nameof(DataDoPrimeiroVencimentoJuros)); } calculaParcelas(); notify(); } }
+                                                          : string.Empty;                                         set { if (string.Equals(DataDoPrimeiroVencimento, value, StringComparison.Ordinal))  return; var vencimentoAnterior = contrato.DataDoPrimeiroVencimento; contrato.DataDoPrimeiroVencimento = value != null ? value.FormatAndParse() : null; RemoveErrors(); if (VisibilidadeDataDoPrimeiroVencimentoJuros == "Visible" && (contrato.DataDoPrimeiroVencimentoJuros == null || vencimentoAnterior == contrato.DataDoPrimeiroVencimentoJuros)) { contrato.DataDoPrimeiroVencimentoJuros = contrato.DataDoPrimeiroVencimento; notify(nameof(DataDoPrimeiroVencimentoJuros)); } calculaParcelas(); notify(); } }
     public string DataDoPrimeiroVencimentoJuros  { get => contrato.DataDoPrimeiroVencimentoJuros != null
                                                           ? contrato.DataDoPrimeiroVencimentoJuros.Value.ToString("dd/MM/yyyy")
                                                           : string.Empty;                                         set { if (string.Equals(DataDoPrimeiroVencimentoJuros, value, StringComparison.Ordinal)) return; contrato.DataDoPrimeiroVencimentoJuros = value != null ? value.FormatAndParse() : null; RemoveErrors(); calculaParcelas(); notify(); } }
@@ -619,14 +619,14 @@ public class ContratoDeFinanciamentoViewModel : VmBase {
             if (contrato.FrequenciaAmortizacoes == contrato.FrequenciaPgtoJuros)
                 return;
             // A null date compares false here, so null counts as missing.
-            var obrigatoria = contrato.DataDoPrimeiroVencimentoJuros > DateTime.MinValue;
-            var obrigatoriaDataDoPrimeiroVencimento = contrato.DataDoPrimeiroVencimento > DateTime.MinValue;
-            if (!obrigatoria) {
+            var informada = contrato.DataDoPrimeiroVencimentoJuros > DateTime.MinValue;
+            var informadaDataDoPrimeiroVencimento = contrato.DataDoPrimeiroVencimento > DateTime.MinValue;
+            if (!informada) {
                 AddError(nameof(DataDoPrimeiroVencimentoJuros), "A data é obrigatória"); RaiseErrorsChanged(nameof(DataDoPrimeiroVencimentoJuros));
             }
             if (contrato.DataDoPrimeiroVencimentoJuros < contrato.DataDaContratacao) {
                 AddError(nameof(DataDoPrimeiroVencimentoJuros), "A data não pode ser anterior à data da contratação"); RaiseErrorsChanged(nameof(DataDoPrimeiroVencimentoJuros));
-            } else if (obrigatoriaDataDoPrimeiroVencimento && contrato.DataDoPrimeiroVencimentoJuros > contrato.DataDoPrimeiroVencimento) {
+            } else if (informadaDataDoPrimeiroVencimento && contrato.DataDoPrimeiroVencimentoJuros > contrato.DataDoPrimeiroVencimento) {
                 AddError(nameof(DataDoPrimeiroVencimentoJuros), "A data não pode ser posterior à data da primeira amortização"); RaiseErrorsChanged(nameof(DataDoPrimeiroVencimentoJuros));
             }
         }

@@ -446,7 +446,6 @@ public class ContratoDeFinanciamentoViewModel : VmBase {
         validaObjeto();
         validaMoeda();
         validaTaxaDeCambioInicial();
-        validaObjeto();
         validaValorTomado();
         validaSistemaDeAmortizacao();
         validaFrequenciaAmortizacoes();

@@ -661,10 +661,11 @@ public class ContratoDeFinanciamentoViewModel : VmBase {
         };
     }
     private DateTime calculaDataDoUltimoVencimentoJuros () {
-        // The interest series gets at least as many periods as there are months from its first
-        // date to the last amortisation date, and is later capped at that date.
+        // The interest series gets as many of its own periods as fit in the months from its
+        // first date to the last amortisation date, and is later capped at that date.
         var ultimaAmortizacao = calculaDataDoUltimoVencimento();
-        var meses = (ultimaAmortizacao.Year - contrato.DataDoPrimeiroVencimentoJuros.Value.Year) * 12 + ultimaAmortizacao.Month - contrato.DataDoPrimeiroVencimentoJuros.Value.Month;
+        var meses = ((ultimaAmortizacao.Year - contrato.DataDoPrimeiroVencimentoJuros.Value.Year) * 12 + ultimaAmortizacao.Month - contrato.DataDoPrimeiroVencimentoJuros.Value.Month)
+                    / FrequenciasDeAmortizacao.FrequenciaEmMeses(contrato.FrequenciaPgtoJuros);
         return contrato.FrequenciaPgtoJuros switch {
             "Anual" => contrato.DataDoPrimeiroVencimentoJuros.Value.Date.AddMonths(     meses * 12),
             "Semestral" => contrato.DataDoPrimeiroVencimentoJuros.Value.Date.AddMonths( meses *  6),
